@@ -79,6 +79,7 @@ public sealed class Host
             player.drunkness = player.drunknessInertia = 0f;
             player.sprintMeter = 1f;
         }
+        Hud.UpdateHealthUI(100, false);
         Tzp = new GameObject("TZP-Inhalant").AddComponent<TetraChemicalItem>();
         Tzp.itemProperties = ScriptableObject.CreateInstance<Item>();
         Tzp.isHeld = true;
