@@ -1,3 +1,5 @@
+using BepInEx;
+using CSync.Lib;
 using TZPPlus;
 using Xunit;
 
@@ -15,5 +17,39 @@ public class LoadTests
         host.Player.health = 50;
         host.Inhale(1f);
         Assert.Equal(57, host.Player.health);
+    }
+
+    [Fact]
+    public void Gameplay_settings_are_registered_for_syncing_and_display_settings_are_read_locally()
+    {
+        World.Start("[Display UI]", "Effect display = Text");
+        Assert.Same(TZPConfig.Instance, ConfigManager.Registered[Plugin.GUID]);
+        Assert.Equal(EffectDisplay.Text, TZPConfig.Instance!.DisplayMode.Value);
+        Assert.Contains("Seconds of gas per TZP = 38", File.ReadAllText(Path.Combine(Paths.ConfigPath, Plugin.GUID + ".cfg")));
+    }
+
+    [Fact]
+    public void Death_loss_of_control_and_a_new_round_clear_the_buff_and_the_dose()
+    {
+        var host = World.Start("[Lethal Dose]", "Enable Lethal Dose = true", "Seconds of inhaling for Lethal Dose = 1");
+        host.Tzp.ItemActivate(true);
+        host.Run(1.1f);
+        Assert.True(TZPState.Reduction > 0f && LethalDose.Active);
+        host.Player.KillPlayer();
+        host.Frame();
+        Assert.True(TZPState.Reduction == 0f && !LethalDose.Active);
+
+        host.Round();
+        host.Tzp.ItemActivate(true);
+        host.Run(1.1f);
+        host.Player.isPlayerControlled = false;
+        host.Frame();
+        Assert.True(TZPState.Reduction == 0f && !LethalDose.Active);
+        host.Player.isPlayerControlled = true;
+
+        host.Run(1.1f);
+        Assert.True(TZPState.Reduction > 0f && LethalDose.Active);
+        new UnityEngine.GameObject("StartOfRound").AddComponent<StartOfRound>();
+        Assert.True(TZPState.Reduction == 0f && !LethalDose.Active);
     }
 }

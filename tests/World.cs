@@ -35,4 +35,14 @@ public static class World
         _host.Round();
         return _host;
     }
+
+    /// <summary>A Lethal Dose after a second of inhaling that ends at once, so withdrawal has begun.</summary>
+    public static Host StartInWithdrawal(params string[] cfg)
+    {
+        var host = Start(cfg.Concat(new[] { "[Lethal Dose]", "Enable Lethal Dose = true", "Seconds of inhaling for Lethal Dose = 1", "Withdrawal seconds = 10" }).ToArray());
+        host.Inhale(1.1f);
+        host.Frame();
+        Assert.True(LethalDose.InWithdrawal);
+        return host;
+    }
 }
