@@ -138,6 +138,9 @@ public sealed class Host
             case "fall" when argument: Player.DamagePlayer((int)number, CauseOfDeath.Gravity, fallDamage: true); break;
             case "die" when !argument: Player.KillPlayer(); Frame(); break;
             case "round" when !argument: Round(); break;
+            case "condition" when words.Length == 3 && Conditions != null && Enum.TryParse<ConditionType>(words[1], out var type):
+                Conditions.conditions.Add(new Condition { type = type, duration = number });
+                break;
             default: return false;
         }
         return true;
