@@ -163,4 +163,21 @@ public class CoreTests
         host = World.Start("[Display UI]", "Show TZP gas as battery = false");
         Assert.False(host.Hud.batteryMeter.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void A_full_TZP_lasts_the_set_seconds_of_gas_and_the_battery_meter_counts_them()
+    {
+        var host = World.Start("[General]", "Seconds of gas per TZP = 76");
+        host.Inhale(19f);
+        Assert.Equal(0.75f, TZPItemPatches.Fuel(host.Tzp), 3);
+        Assert.Equal(57f, host.Hud.batterySecondsLeft, 1);
+        host.Inhale(19f);
+        Assert.Equal(0.5f, TZPItemPatches.Fuel(host.Tzp), 3);
+
+        host = World.Start();
+        host.Inhale(37.9f);
+        Assert.True(TZPItemPatches.Fuel(host.Tzp) > 0f);
+        host.Inhale(0.2f);
+        Assert.Equal(0f, TZPItemPatches.Fuel(host.Tzp));
+    }
 }

@@ -88,9 +88,9 @@ internal static class PlayerPatches
         _savedBatteryUsage = item.batteryUsage;
         _savedItemIsTrigger = item.itemIsTrigger;
         item.requiresBattery = true;
-        // A batteryUsage of 38 s makes the meter's seconds-left display match the gas remaining in
-        // a full tank.
-        item.batteryUsage = TZPItemPatches.SecondsPerTank;
+        // A batteryUsage of GasSeconds makes the meter's seconds-left display match the gas
+        // remaining in a full tank.
+        item.batteryUsage = cfg.GasSeconds.Value;
         item.itemIsTrigger = false;
     }
 
