@@ -27,6 +27,7 @@ public sealed class Host
     public readonly HUDManager Hud;
     public readonly Canvas Canvas;
     public TetraChemicalItem Tzp = null!;
+    public Terminal Terminal = null!;
     public CustomHUD_Mono? EladHud;
     public ConditionManager? Conditions;
 
@@ -49,8 +50,29 @@ public sealed class Host
         Player.copyOnOtherClient = Copy;
         new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().localPlayerController = Player;
         if (frailty) Conditions = Player.gameObject.AddComponent<ConditionManager>();
+        StartTerminal();
         Round();
     }
+
+    /// <summary>The ship's terminal starts, its store listing the TZP and a flashlight.</summary>
+    public void StartTerminal()
+    {
+        Terminal = new GameObject("Terminal").AddComponent<Terminal>();
+        Terminal.buyableItemsList = new[] { StoreItem<TetraChemicalItem>("TZP-Inhalant", 120), StoreItem<GrabbableObject>("Flashlight", 15) };
+        Terminal.Start();
+    }
+
+    private static Item StoreItem<T>(string name, int price) where T : GrabbableObject
+    {
+        var item = ScriptableObject.CreateInstance<Item>();
+        item.name = name;
+        item.creditsWorth = price;
+        item.spawnPrefab = new GameObject(name);
+        item.spawnPrefab.AddComponent<T>();
+        return item;
+    }
+
+    public string Store() => "store: " + string.Join(", ", Terminal.buyableItemsList.Select(i => i.name + " " + i.creditsWorth));
 
     /// <summary>Adds the plugin as the mod loader does: its component runs Awake, then it is listed as loaded.</summary>
     public static T LoadPlugin<T>() where T : BaseUnityPlugin

@@ -3,6 +3,7 @@
 using Example;
 
 var host = new Host(args.Contains("--elads-hud"), args.Contains("--frailty"));
+Console.WriteLine(host.Store());
 string? line;
 while ((line = Console.ReadLine()) != null)
 {

@@ -52,4 +52,16 @@ public class LoadTests
         new UnityEngine.GameObject("StartOfRound").AddComponent<StartOfRound>();
         Assert.True(TZPState.Reduction == 0f && !LethalDose.Active);
     }
+
+    [Fact]
+    public void The_store_sells_the_TZP_at_the_store_price_and_other_items_at_theirs()
+    {
+        var host = World.Start("[General]", "Store price = 200");
+        host.StartTerminal();
+        Assert.Equal(new[] { 200, 15 }, host.Terminal.buyableItemsList.Select(i => i.creditsWorth));
+
+        host = World.Start();
+        host.StartTerminal();
+        Assert.Equal(new[] { 120, 15 }, host.Terminal.buyableItemsList.Select(i => i.creditsWorth));
+    }
 }

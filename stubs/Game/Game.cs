@@ -11,6 +11,9 @@ public enum CauseOfDeath { Unknown, Bludgeoning, Gravity }
 
 public class Item : ScriptableObject
 {
+    /// <summary>The store price.</summary>
+    public int creditsWorth;
+    public GameObject spawnPrefab;
     public bool requiresBattery;
     public float batteryUsage;
     public bool itemIsTrigger;
@@ -59,6 +62,16 @@ public class TetraChemicalItem : GrabbableObject
         if (isHeld && playerHeldBy != null)
             playerHeldBy.drunknessInertia = Mathf.Clamp(playerHeldBy.drunknessInertia + Time.deltaTime * 2f * playerHeldBy.drunknessSpeed, 0.1f, 2.5f);
     }
+}
+
+public class Terminal : MonoBehaviour
+{
+    /// <summary>The store's items.</summary>
+    public Item[] buyableItemsList;
+
+    /// <summary>The terminal starts before its first frame; the store is open from then on.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Start() { }
 }
 
 public class StartOfRound : MonoBehaviour
