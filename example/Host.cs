@@ -100,6 +100,7 @@ public sealed class Host
             player.isPlayerDead = player.criticallyInjured = false;
             player.drunkness = player.drunknessInertia = 0f;
             player.sprintMeter = 1f;
+            player.insanityLevel = 0f;
         }
         Hud.UpdateHealthUI(100, false);
         Tzp = new GameObject("TZP-Inhalant").AddComponent<TetraChemicalItem>();
@@ -143,6 +144,14 @@ public sealed class Host
         Player.isSprinting = false;
     }
 
+    /// <summary>Stays away from the crew for the time given.</summary>
+    public void Alone(float seconds)
+    {
+        Player.isPlayerAlone = true;
+        Run(seconds);
+        Player.isPlayerAlone = false;
+    }
+
     /// <summary>Runs one action line; false for an unknown action or a bad number.</summary>
     public bool Act(string line)
     {
@@ -156,6 +165,7 @@ public sealed class Host
             case "inhale" when argument: Inhale(number); break;
             case "wait" when argument: Run(number); break;
             case "sprint" when argument: Sprint(number); break;
+            case "alone" when argument: Alone(number); break;
             case "damage" when argument: Player.DamagePlayer((int)number); break;
             case "fall" when argument: Player.DamagePlayer((int)number, CauseOfDeath.Gravity, fallDamage: true); break;
             case "die" when !argument: Player.KillPlayer(); Frame(); break;
@@ -188,7 +198,7 @@ public sealed class Host
             s.AppendLine(F("icons at ({0:0.#}, {1:0.#}): {2}", ((RectTransform)row).anchoredPosition.x, ((RectTransform)row).anchoredPosition.y, string.Join(", ", slots)));
         }
         s.AppendLine(F("sprint meter {0:0}% {1}", Player.sprintMeter * 100f, Player.sprintMeterUI.color));
-        s.AppendLine(F("speed {0:0.00}, jump {1:0.00}", Player.speedThisFrame, Player.jumpForceThisFrame));
+        s.AppendLine(F("speed {0:0.00}, jump {1:0.00}, paranoia {2:0.0} of {3:0}", Player.speedThisFrame, Player.jumpForceThisFrame, Player.insanityLevel, Player.maxInsanityLevel));
         s.AppendLine(F("concussion {0:0.00}, lethal dose {1}, withdrawal {2:0.0} s", UnityEngine.Object.FindObjectOfType<Volume>()?.weight ?? 0f, LethalDose.Active ? "on" : "off", LethalDose.WithdrawalLeft));
         if (EladHud != null)
         {

@@ -70,4 +70,38 @@ public class WithdrawalTests
         host.Run(3f);
         Assert.Equal(Color.white, host.Player.sprintMeterUI.color);
     }
+
+    [Fact]
+    public void Paranoia_rises_faster_alone_in_withdrawal_and_drops_near_the_crew_as_before()
+    {
+        var host = World.Start();
+        host.Player.insanityLevel = 10f;
+        host.Alone(4f);
+        Assert.Equal(14f, host.Player.insanityLevel, 2);
+
+        host = World.StartInWithdrawal();
+        host.Player.insanityLevel = 10f;
+        host.Alone(4f);
+        Assert.Equal(16f, host.Player.insanityLevel, 2);
+        host.Run(1f);
+        Assert.Equal(13f, host.Player.insanityLevel, 2);
+    }
+
+    [Fact]
+    public void Inhaling_calms_paranoia_unless_the_calm_is_0()
+    {
+        var host = World.Start();
+        host.Player.insanityLevel = 20f;
+        host.Player.isPlayerAlone = true;
+        host.Inhale(2f);
+        host.Player.isPlayerAlone = false;
+        Assert.InRange(host.Player.insanityLevel, 18f, 18.05f);
+
+        host = World.Start("[General]", "TZP calm per second = 0");
+        host.Player.insanityLevel = 20f;
+        host.Player.isPlayerAlone = true;
+        host.Inhale(2f);
+        host.Player.isPlayerAlone = false;
+        Assert.Equal(22f, host.Player.insanityLevel, 2);
+    }
 }

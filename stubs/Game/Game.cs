@@ -127,6 +127,10 @@ namespace GameNetcodeStuff
         public float movementSpeed = 4.6f;
         public float jumpForce = 13f;
         public float fallValueUncapped;
+        /// <summary>Paranoia, from 0 to maxInsanityLevel.</summary>
+        public float insanityLevel;
+        public float maxInsanityLevel = 50f;
+        public bool isPlayerAlone;
         public bool isSprinting;
         public float sprintMeter = 1f;
         public Image sprintMeterUI;
@@ -135,7 +139,7 @@ namespace GameNetcodeStuff
         /// <summary>Stand-in for the network: this player's copy on another client.</summary>
         public PlayerControllerB copyOnOtherClient;
 
-        /// <summary>Moves drunkness along its inertia, then moves the player.</summary>
+        /// <summary>Moves drunkness along its inertia, moves the player and updates paranoia.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Update()
         {
@@ -145,7 +149,13 @@ namespace GameNetcodeStuff
                 drunknessInertia = Mathf.Clamp(drunknessInertia - dt / 3f * drunknessSpeed / Mathf.Clamp(Mathf.Abs(drunknessInertia), 0.2f, 1f), -2.5f, 2.5f);
             speedThisFrame = movementSpeed;
             jumpForceThisFrame = jumpForce;
+            UpdateSanity();
         }
+
+        /// <summary>Paranoia rises 1 a second while alone and drops 3 a second near the crew.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void UpdateSanity()
+            => insanityLevel = Mathf.Clamp(insanityLevel + (isPlayerAlone ? 1f : -3f) * Time.deltaTime, 0f, maxInsanityLevel);
 
         /// <summary>Drains the sprint meter while sprinting, else refills it, and shows a held battery item's charge.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
