@@ -45,6 +45,16 @@ namespace TZPPlus {
             }
         }
 
+        // Whether the player has a condition of this type, such as FrailtyMedical's Calm buff.
+        internal static bool Has(PlayerControllerB player, string type) {
+            if (player == null || !Find()) return false;
+            var manager = player.GetComponent(_manager);
+            if (manager == null || !(_conditions.GetValue(manager) is IEnumerable conditions)) return false;
+            foreach (var condition in conditions)
+                if (condition != null && _type.GetValue(condition)?.ToString() == type) return true;
+            return false;
+        }
+
         static bool Find() {
             // The assembly scan runs once. If Frailty is absent, later calls return false at no
             // cost.

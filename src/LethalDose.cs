@@ -42,6 +42,8 @@ namespace TZPPlus {
             } else if (WithdrawalLeft > 0f) {
                 // The multiplier is floored at 1, so inhaling can never slow recovery.
                 var mult = inhaling ? Mathf.Max(1f, cfg.WithdrawalInhaleSpeed.Value) : 1f;
+                // Sedatives (FrailtyMedical's Calm buff) speed it up on top.
+                if (FrailtyInjuries.Has(player, "Calm")) mult *= cfg.SedativeWithdrawalSpeed.Value;
                 WithdrawalLeft = Mathf.Max(0f, WithdrawalLeft - dt * mult);
             }
             UpdateVolume(Active, dt);

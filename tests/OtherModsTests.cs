@@ -72,4 +72,18 @@ public class OtherModsTests
         host.Inhale(1f);
         Assert.Equal(19f, conditions[0].duration, 1);
     }
+
+    [Fact]
+    public void Withdrawal_counts_down_faster_while_calmed_by_sedatives()
+    {
+        var host = World.StartInWithdrawal();
+        var left = LethalDose.WithdrawalLeft;
+        host.Conditions!.conditions.Add(new Condition { type = ConditionType.Calm, duration = 10f });
+        host.Run(2f);
+        Assert.Equal(left - 4f, LethalDose.WithdrawalLeft, 1);
+
+        host.Conditions.conditions.Clear();
+        host.Run(2f);
+        Assert.Equal(left - 6f, LethalDose.WithdrawalLeft, 1);
+    }
 }

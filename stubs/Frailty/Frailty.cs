@@ -1,12 +1,13 @@
-// Stand-in for the Frailty mod, which can't be had here: the player's conditions, each counting
-// down, and the HUD column with one icon per condition. Nothing is drawn.
+// Stand-in for the Frailty mod, which can't be had here: the player's conditions (with the Calm
+// buff that its medicine add-on gives), each counting down, and the HUD column with one icon per
+// condition. Nothing is drawn.
 using System.Collections.Generic;
 using Frailty.Manager;
 using UnityEngine;
 
 namespace Frailty.Manager
 {
-    public enum ConditionType { BrokenLeg, FracturedLeg, BrokenArm, FracturedArm, Bleeding }
+    public enum ConditionType { BrokenLeg, FracturedLeg, BrokenArm, FracturedArm, Bleeding, Calm }
 
     public class Condition
     {
