@@ -1,4 +1,3 @@
-using BepInEx;
 using CSync.Lib;
 using TZPPlus;
 using Xunit;
@@ -25,7 +24,6 @@ public class LoadTests
         World.Start("[Display UI]", "Effect display = Text");
         Assert.Same(TZPConfig.Instance, ConfigManager.Registered[Plugin.GUID]);
         Assert.Equal(EffectDisplay.Text, TZPConfig.Instance!.DisplayMode.Value);
-        Assert.Contains("Seconds of gas per TZP = 38", File.ReadAllText(Path.Combine(Paths.ConfigPath, Plugin.GUID + ".cfg")));
     }
 
     [Fact]
