@@ -126,30 +126,24 @@ public sealed class Host
 
     public void Run(float seconds)
     {
-        for (var i = 0; i < Mathf.RoundToInt(seconds / FrameTime); i++) Frame();
+        var frames = Mathf.RoundToInt(seconds / FrameTime);
+        for (var i = 0; i < frames; i++) Frame();
     }
 
     /// <summary>Holds the TZP's use button for the time given.</summary>
-    public void Inhale(float seconds)
-    {
-        Tzp.ItemActivate(true, true);
-        Run(seconds);
-        Tzp.ItemActivate(false, false);
-    }
+    public void Inhale(float seconds) => During(on => Tzp.ItemActivate(on, on), seconds);
 
-    public void Sprint(float seconds)
-    {
-        Player.isSprinting = true;
-        Run(seconds);
-        Player.isSprinting = false;
-    }
+    public void Sprint(float seconds) => During(on => Player.isSprinting = on, seconds);
 
     /// <summary>Stays away from the crew for the time given.</summary>
-    public void Alone(float seconds)
+    public void Alone(float seconds) => During(on => Player.isPlayerAlone = on, seconds);
+
+    /// <summary>Switches something on, runs the time given, then switches it off.</summary>
+    private void During(Action<bool> set, float seconds)
     {
-        Player.isPlayerAlone = true;
+        set(true);
         Run(seconds);
-        Player.isPlayerAlone = false;
+        set(false);
     }
 
     /// <summary>Runs one action line; false for an unknown action or a bad number.</summary>
