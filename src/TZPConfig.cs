@@ -93,7 +93,7 @@ public class TZPConfig : SyncedConfig2<TZPConfig>
         // With the default 38 s of gas and 5 HP/s, one full tank can restore up to 190 HP, capped
         // at MaxHealth.
         HealPerSecond = cfg.BindSyncedEntry(Healing, "Heal per second", 5f,
-            new ConfigDescription("HP healed per second while inhaling (a full TZP tank lasts 38 seconds by default, see 7. TZP item).",
+            new ConfigDescription("HP healed per second while inhaling (a full TZP tank lasts 38 seconds by default, see \"Seconds of gas per TZP\").",
                 new AcceptableValueRange<float>(0f, 50f)));
 
         // Turning this off makes TZPState hold reduction, puff time and grace at zero every tick.
@@ -140,7 +140,7 @@ public class TZPConfig : SyncedConfig2<TZPConfig>
             "Client side only (your own setting, not synced). Show the effects this mod adds: Damage Reduction (buff, with its %), Lethal Dose and Withdrawal (debuffs, with time left).\n" +
             "Works with both Effect display options: as icons when it is Icons, as text lines when it is Text. Nothing shows when Effect display is Off.");
         ShowVanillaEffects = cfg.Bind(Display, "Show vanilla TZP effects", false,
-            "Client side only (your own setting, not synced). Show the effects the game's own TZP already has: TZP Rush (buff: faster, cheaper sprinting) and Slippery, Dizzy, Warped (debuffs), each with the time until it wears off.\n" +
+            "Client side only (your own setting, not synced). Show the effects the game's own TZP already has: TZP Rush (buff: faster, cheaper sprinting) and Slippery, Dizzy, Overdose (debuffs), each with the time until it wears off.\n" +
             "Works with both Effect display options: as icons when it is Icons, as text lines when it is Text. Nothing shows when Effect display is Off.");
         ColoredBuffNumbers = cfg.Bind(Display, "Buff icon numbers in buff color", false,
             "Client side only (your own setting, not synced). The number above each BUFF icon (the Damage Reduction % and the TZP Rush time left).\n" +

@@ -24,6 +24,7 @@ public class EffectsTests
         Assert.Equal("<color=#00FF00>Damage Reduction</color>  <alpha=#FF>10%<alpha=#FF>", lines[0]);
         Assert.StartsWith("<color=#FFB81C>TZP Rush</color>", lines[1]);
         Assert.StartsWith("<color=#FF597D>Overdose</color>", lines[4]);
+        Assert.Contains("Slippery, Dizzy, Overdose (debuffs)", TZPConfig.Instance!.ShowVanillaEffects.Description.Description);
         Assert.True(Label(host)!.enabled);
         Assert.Empty(StatusApi.Row);
     }

@@ -13,6 +13,8 @@ public class LoadTests
 
         Assert.Equal(7f, TZPConfig.Instance!.HealPerSecond.Value);
         Assert.Equal(90f, TZPConfig.Instance.MaxReductionPercent.Value);
+        // The heal setting points to the gas setting by its name in the file.
+        Assert.Contains("see \"Seconds of gas per TZP\"", TZPConfig.Instance.HealPerSecond.Entry.Description.Description);
         host.Player.health = 50;
         host.Inhale(1f);
         Assert.Equal(57, host.Player.health);
