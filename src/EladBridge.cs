@@ -31,7 +31,7 @@ internal static class EladBridge
                 {
                     // Missing plugin, a null instance or a row-less build all leave _show null,
                     // which makes Available false.
-                    if (BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue("me.eladnlg.customhud", out var info)
+                    if (BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue(EladsHudCompat.EladsHudGuid, out var info)
                         && info.Instance != null)
                     {
                         var api = info.Instance.GetType().Assembly.GetType("CustomHUD.StatusApi");

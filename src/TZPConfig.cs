@@ -84,7 +84,7 @@ public class TZPConfig : SyncedConfig2<TZPConfig>
     /// This identifier keys the synced config, so host and clients need the same string.
     /// </summary>
     public TZPConfig(ConfigFile cfg)
-        : base("Obrobex.TZPPlus")
+        : base(Plugin.GUID)
     {
         Instance = this;
 
@@ -198,15 +198,15 @@ public class TZPConfig : SyncedConfig2<TZPConfig>
         InjuryInhaleSpeed = cfg.BindSyncedEntry(Injuries, "Leg/arm injury countdown while inhaling", 10f,
             new ConfigDescription("While you inhale TZP, broken/fractured legs and arms count down this many times faster (10 = every 0.1 s of inhaling takes 1 s off).",
                 new AcceptableValueRange<float>(1f, 60f)));
-        TintEladsHealthBar = cfg.Bind(Injuries, "Tint EladsHUD health bar", true,
+        TintEladsHealthBar = cfg.Bind(EladsHud, "Tint EladsHUD health bar", true,
             "Client side only (your own setting, not synced). If Elad's HUD is installed: fade the health bar to the reduction color (stronger buff = stronger color) and keep it visible while the reduction is active.");
-        TintEladsStaminaBar = cfg.Bind(Injuries, "Tint EladsHUD stamina bar", true,
+        TintEladsStaminaBar = cfg.Bind(EladsHud, "Tint EladsHUD stamina bar", true,
             "Client side only (your own setting, not synced). If Elad's HUD is installed: fade the stamina bar to the reduction color too (it still turns red when stamina is low; AdvancedCompany's injector cyan shows on top while both are active).");
-        RedEladsStaminaWithdrawal = cfg.Bind(Injuries, "Red EladsHUD stamina bar during withdrawal", true,
+        RedEladsStaminaWithdrawal = cfg.Bind(EladsHud, "Red EladsHUD stamina bar during withdrawal", true,
             "Client side only (your own setting, not synced). If Elad's HUD is installed: its stamina bar turns red while you have Withdrawal (red wins over the gold tint).");
         // This is seconds of gas per item, not HP. Healing per tank is this multiplied by
         // HealPerSecond.
-        GasSeconds = cfg.BindSyncedEntry(Item, "Seconds of gas per TZP", 38f,
+        GasSeconds = cfg.BindSyncedEntry(Item, "Seconds of gas per TZP", Patches.TZPItemPatches.SecondsPerTank,
             new ConfigDescription("How many seconds of inhaling one full TZP lasts (vanilla 38).",
                 new AcceptableValueRange<float>(5f, 600f)));
         // This is an int entry, so the store price is whole credits only.

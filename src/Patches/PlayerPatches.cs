@@ -56,7 +56,7 @@ internal static class PlayerPatches
     // the held TZP poses as a battery item while LateUpdate runs, so the battery meter shows its gas;
     // first and before Elad's HUD, so every later LateUpdate prefix sees it too
     [HarmonyPatch("LateUpdate"), HarmonyPrefix, HarmonyPriority(Priority.First)]
-    [HarmonyBefore("me.eladnlg.customhud")]
+    [HarmonyBefore(EladsHudCompat.EladsHudGuid)]
     private static void LateUpdatePrefix(PlayerControllerB __instance)
     {
         RestoreBatteryDisplay();
@@ -67,7 +67,6 @@ internal static class PlayerPatches
         if (__instance.currentlyHeldObjectServer is not TetraChemicalItem tetra) return;
         if (tetra.itemProperties == null) return;
 
-        // leave it alone if it already uses a battery
         Item item = tetra.itemProperties;
         // Items that already use a battery show their own charge, so they are left unchanged.
         if (item.requiresBattery) return;
