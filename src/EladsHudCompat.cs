@@ -60,7 +60,7 @@ namespace TZPPlus {
                 if (cfg == null) return;
 
                 var health = _healthBar.GetValue(__instance) as Image;
-                if (health == null || health == null) return;
+                if (health == null) return;
 
                 // The untinted health colour is captured once per HUD instance. Tinting always
                 // lerps from it, so the tint never compounds across frames.
@@ -89,7 +89,7 @@ namespace TZPPlus {
                 _withdrawal = Mathf.MoveTowards(_withdrawal, withdrawal, FadeSpeed * Time.deltaTime);
                 if (staminaTint > 0f || _withdrawal > 0f) {
                     var stamina = _staminaBar.GetValue(__instance) as Image;
-                    if (stamina != null && stamina != null) {
+                    if (stamina != null) {
                         // Blends the buff colour toward the HUD's own warning colour by its
                         // current lerp, so low-stamina warning still shows through the tint.
                         var warn = (Color)_staminaWarnColor.GetValue(__instance);

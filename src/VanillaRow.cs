@@ -49,30 +49,26 @@ internal static class VanillaRow
         _row.gameObject.SetActive(true);
         var cfg = TZPConfig.Instance;
         var scale = cfg.IconRowScale.Value;
-        float start;
         // The row is offset past every icon Frailty's column currently shows.
-        {
-            // Each visible Frailty icon pushes the row one slot right, e.g. two icons add 2 * (35
-            // + 3.38) = 76.76 units before the config offset.
-            int frailtyVisible = FrailtyVisibleIcons();
-            _row.anchoredPosition3D = new Vector3(
-                FrailtyRow.x + frailtyVisible * (IconSize + Spacing) + cfg.IconRowOffsetX.Value,
-                FrailtyRow.y + cfg.IconRowOffsetY.Value, FrailtyRow.z);
-        }
+        // Each visible Frailty icon pushes the row one slot right, e.g. two icons add 2 * (35
+        // + 3.38) = 76.76 units before the config offset.
+        int frailtyVisible = FrailtyVisibleIcons();
+        _row.anchoredPosition3D = new Vector3(
+            FrailtyRow.x + frailtyVisible * (IconSize + Spacing) + cfg.IconRowOffsetX.Value,
+            FrailtyRow.y + cfg.IconRowOffsetY.Value, FrailtyRow.z);
         _row.localScale = Vector3.one * scale;
         // Every slot is hidden first; only effects in this list are shown again, so an effect that
         // ended disappears without its slot being destroyed.
         foreach (var s in Slots.Values) s.Rect.gameObject.SetActive(false);
 
-        start = 0f;
+        float start = 0f;
         // Pass 0 lays out buffs and pass 1 conditions, so buffs always come first whatever the
         // list order.
         for (int pass = 0; pass < 2; pass++)
         {
             foreach (var e in effects)
             {
-                bool want = e.IsBuff == (pass == 0);
-                if (!want) continue;
+                if (e.IsBuff != (pass == 0)) continue;
                 // Slots are keyed by effect key; a duplicate key in one list reuses the same slot
                 // and only the later position and values stick, leaving a gap.
                 var slot = GetSlot(e.Key);
@@ -97,7 +93,7 @@ internal static class VanillaRow
     /// the cached handle and the defensive catch rather than a compiled link.
     /// </summary>
     private static bool _frailtyChecked;
-    private static System.Reflection.FieldInfo _frailtyRow;
+    private static System.Reflection.FieldInfo _conditionHud;
 
     private static int FrailtyVisibleIcons()
     {
@@ -110,20 +106,20 @@ internal static class VanillaRow
                 foreach (var asm in System.AppDomain.CurrentDomain.GetAssemblies())
                 {
                     try { if (asm.GetName().Name != "Frailty") continue;
-                        _frailtyRow = asm.GetType("Frailty.Patches.HUDPatch", false)?.GetField("conditionHud",
+                        _conditionHud = asm.GetType("Frailty.Patches.HUDPatch", false)?.GetField("conditionHud",
                             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                         break;
                     } catch {}
                 }
             }
-            var a = _frailtyRow?.GetValue(null) as GameObject;
-            if (a == null || !a.activeInHierarchy) return 0;
-            var cg = a.GetComponent<CanvasGroup>();
+            var column = _conditionHud?.GetValue(null) as GameObject;
+            if (column == null || !column.activeInHierarchy) return 0;
+            var cg = column.GetComponent<CanvasGroup>();
             // A column that is faded out but still active counts as zero icons.
             if (cg != null && cg.alpha <= 0.01f) return 0;
             int n = 0;
             // Only direct children are counted, each as one slot width.
-            foreach (Transform t in a.transform) if (t.gameObject.activeSelf) n++;
+            foreach (Transform t in column.transform) if (t.gameObject.activeSelf) n++;
             return n;
         }
         catch { return 0; }
